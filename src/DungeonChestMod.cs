@@ -203,7 +203,7 @@ namespace ValheimMods
         {
             private static bool Prefix(Player __instance, Piece piece)
             {
-                if (piece.name == "$kg_DungeonChest" && !Player.m_debugMode)
+                if (piece.m_name == "$kg_DungeonChest" && !Player.m_debugMode)
                 {
                     return false;
                 }

@@ -18,4 +18,35 @@ public class JobTests
         Assert.All(Chests, chest => Assert.NotNull(chest.GetComponent<Container>()));
         Assert.Equal("Dungeon Chest", Localization.instance.Localize("$kg_DungeonChest"));
     }
+
+    [Fact]
+    public void ConsoleCommandAddsEachChestOnceInDebugModeOnly()
+    {
+        var pieces = Hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces;
+        var before = pieces.ToList();
+        var terminal = new Terminal();
+        terminal.m_input.text = "DungeonChest";
+        Player.m_debugMode = false;
+        terminal.InputText();
+        Assert.Equal(before, pieces);
+        Player.m_debugMode = true;
+        terminal.InputText();
+        terminal.InputText();
+        var lime = "<color=lime>Adding Dungeon Chest to Hammer</color>";
+        Assert.Equal(new[] { "DungeonChest", lime, lime }, terminal.m_output);
+        Assert.All(Chests, chest => Assert.Single(pieces, chest));
+    }
+
+    [Fact]
+    public void ChestIsPlacedInDebugModeOnly()
+    {
+        var piece = Chests.First().GetComponent<Piece>();
+        var asked = TextInput.instance.m_receiver;
+        Player.m_debugMode = false;
+        Assert.False(new Player().PlacePiece(piece));
+        Assert.Same(asked, TextInput.instance.m_receiver);
+        Player.m_debugMode = true;
+        Assert.True(new Player().PlacePiece(piece));
+        Assert.NotSame(asked, TextInput.instance.m_receiver);
+    }
 }
