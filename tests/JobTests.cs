@@ -49,4 +49,64 @@ public class JobTests
         Assert.True(new Player().PlacePiece(piece));
         Assert.NotSame(asked, TextInput.instance.m_receiver);
     }
+
+    // Places a chest as the player does and types its data at the prompt.
+    static Container Place(string data)
+    {
+        Player.m_debugMode = true;
+        new Player().PlacePiece(Chests.First().GetComponent<Piece>());
+        var prompt = TextInput.instance.m_receiver;
+        prompt.SetText(data);
+        return ((Component)prompt).GetComponent<Container>();
+    }
+
+    // Game and engine time go on together in 10 s steps.
+    static void RunTo(double gameTime)
+    {
+        while (EnvMan.instance.m_totalSeconds < gameTime)
+        {
+            EnvMan.instance.m_totalSeconds += 10;
+            Time.Advance(10);
+        }
+    }
+
+    [Fact]
+    public void ChestDataFillsTheChest() =>
+        Assert.Equal("Wood 10, Coins 50", Host.Contents(Place(" 600 ,Wood, 10,  Coins,50 ").m_inventory));
+
+    [Fact]
+    public void BadChestDataRemovesTheChest()
+    {
+        foreach (var data in new[] { "soon, Wood, 1", "600, Wood, many", "600, Wood", "600, Nothing, 1", "600, kg_DungeonChest_4, 1" })
+            Assert.False(Place(data), data);
+    }
+
+    [Fact]
+    public void FirstOpeningStartsTheCountdownAndTheRefillClearsIt()
+    {
+        var chest = Place("600, Wood, 10");
+        chest.m_inventory.RemoveAll();
+        EnvMan.instance.m_totalSeconds = 1000;
+        chest.Interact();
+        RunTo(1300);
+        chest.Interact();
+        RunTo(1590);
+        Assert.Empty(chest.m_inventory.m_items);
+        RunTo(1600);
+        Assert.Equal("Wood 10", Host.Contents(chest.m_inventory));
+        chest.m_inventory.AddItem(ZNetScene.instance.GetPrefab("Stone"), 1);
+        chest.Interact();
+        RunTo(2190);
+        Assert.Equal("Wood 10, Stone 1", Host.Contents(chest.m_inventory));
+        RunTo(2200);
+        Assert.Equal("Wood 10", Host.Contents(chest.m_inventory));
+    }
+
+    [Fact]
+    public void PlainContainerOpens()
+    {
+        var box = new GameObject("Box").AddComponent<Container>();
+        box.m_name = "$piece_chest";
+        Assert.True(box.Interact());
+    }
 }
