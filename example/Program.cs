@@ -1,17 +1,17 @@
 // The start: does the host's part (the loader, the game's scene, the player and the clocks) and runs the mod's jobs once.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
 using UnityEngine;
 
-var hammer = Host.Start();
+var pieces = Host.Start();
 Player.m_debugMode = true;
 var terminal = new Terminal();
 terminal.m_input.text = args.Length > 1 ? args[1] : "dungeonchest";
 terminal.InputText();
 terminal.m_output.ForEach(Console.WriteLine);
-var pieces = hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces;
 Console.WriteLine("Hammer pieces: " + string.Join(", ", pieces.Select(p => p.name)));
 if (pieces.Count == 0)
 {
@@ -35,27 +35,31 @@ container.m_inventory.RemoveAll();
 EnvMan.instance.m_totalSeconds = 1000;
 container.Interact();
 Console.WriteLine("Emptied and opened at game time 1000");
-do
-{
-    EnvMan.instance.m_totalSeconds += 10;
-    Time.Advance(10);
-} while (chest.GetComponent<ZNetView>().m_zdo.GetLong("LastPickupTime", 0) != 0);
+do Host.Step();
+while (chest.GetComponent<ZNetView>().m_zdo.GetLong("LastPickupTime", 0) != 0);
 Console.WriteLine($"Refilled at game time {EnvMan.instance.m_totalSeconds}: {Host.Contents(container.m_inventory)}");
 
 public static class Host
 {
-    // Loads the plugin as the loader does, then wakes the game's scene with its items and the Hammer.
-    public static GameObject Start()
+    // Loads the plugin as the loader does, then wakes the game's scene with its items and the Hammer; gives the Hammer's pieces.
+    public static List<GameObject> Start()
     {
         var plugin = Assembly.Load("DungeonChestMod").GetTypes().First(t => t.GetCustomAttribute<BepInPlugin>() != null);
         new GameObject("BepInEx_Manager").AddComponent(plugin);
         var hammer = Item("Hammer");
-        hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = new PieceTable();
+        var pieces = hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces = new PieceTable();
         var scene = new GameObject("_NetScene");
         scene.SetActive(false);
         scene.AddComponent<ZNetScene>().m_prefabs.AddRange(new[] { Item("Wood"), Item("Coins"), Item("Stone"), hammer });
         scene.SetActive(true);
-        return hammer;
+        return pieces.m_pieces;
+    }
+
+    // Game and engine time go on together by 10 s.
+    public static void Step()
+    {
+        EnvMan.instance.m_totalSeconds += 10;
+        Time.Advance(10);
     }
 
     static GameObject Item(string name)

@@ -6,9 +6,9 @@ using Xunit;
 // One class, so the tests share the one load of the plugin and the scene and never run in parallel.
 public class JobTests
 {
-    static readonly GameObject Hammer;
+    static readonly List<GameObject> HammerPieces;
 
-    static JobTests() => Hammer = Host.Start();
+    static JobTests() => HammerPieces = Host.Start();
 
     static IEnumerable<GameObject> Chests => new[] { 2, 4, 6, 8, 10 }.Select(i => ZNetScene.instance.GetPrefab($"kg_DungeonChest_{i}"));
 
@@ -22,19 +22,18 @@ public class JobTests
     [Fact]
     public void ConsoleCommandAddsEachChestOnceInDebugModeOnly()
     {
-        var pieces = Hammer.GetComponent<ItemDrop>().m_itemData.m_shared.m_buildPieces.m_pieces;
-        var before = pieces.ToList();
+        var before = HammerPieces.ToList();
         var terminal = new Terminal();
         terminal.m_input.text = "DungeonChest";
         Player.m_debugMode = false;
         terminal.InputText();
-        Assert.Equal(before, pieces);
+        Assert.Equal(before, HammerPieces);
         Player.m_debugMode = true;
         terminal.InputText();
         terminal.InputText();
         var lime = "<color=lime>Adding Dungeon Chest to Hammer</color>";
         Assert.Equal(new[] { "DungeonChest", lime, lime }, terminal.m_output);
-        Assert.All(Chests, chest => Assert.Single(pieces, chest));
+        Assert.All(Chests, chest => Assert.Single(HammerPieces, chest));
     }
 
     [Fact]
@@ -60,14 +59,9 @@ public class JobTests
         return ((Component)prompt).GetComponent<Container>();
     }
 
-    // Game and engine time go on together in 10 s steps.
     static void RunTo(double gameTime)
     {
-        while (EnvMan.instance.m_totalSeconds < gameTime)
-        {
-            EnvMan.instance.m_totalSeconds += 10;
-            Time.Advance(10);
-        }
+        while (EnvMan.instance.m_totalSeconds < gameTime) Host.Step();
     }
 
     [Fact]
