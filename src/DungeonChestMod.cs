@@ -12,10 +12,6 @@ namespace ValheimMods
     [BepInPlugin(GUID, PluginName, PluginVersion)]
     public class DungeonChestMod : BaseUnityPlugin
     {
-        public DungeonChestMod()
-        {
-        }
-
         private const string GUID = "DungeonChestMod";
         private const string PluginName = "DungeonChestMod";
         private const string PluginVersion = "1.0.0";
@@ -213,7 +209,7 @@ namespace ValheimMods
 
         private void Awake()
         {
-            AccessTools.Method(typeof(Localization), "AddWord", new Type[] { typeof(string), typeof(string) }).Invoke(Localization.instance, new object[] { $"kg_DungeonChest", $"Dungeon Chest" });
+            AccessTools.Method(typeof(Localization), "AddWord", new Type[] { typeof(string), typeof(string) }).Invoke(Localization.instance, new object[] { "kg_DungeonChest", "Dungeon Chest" });
             asset = GetAssetBundle("kgdungeonchest");
             InitChests();
             // Patching must come after InitChests, because the ZNetScene patch reads Chests.
