@@ -1,4 +1,4 @@
-// The start: does the host's part (the loader, the game's scene, the player and the clocks) and runs the mod's jobs once.
+// The start: does the host's part (the loader, the game's scene, the player and the clocks) and runs each of the mod's features once.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,11 +4,11 @@ using UnityEngine;
 using Xunit;
 
 // One class, so the tests share the one load of the plugin and the scene and never run in parallel.
-public class JobTests
+public class DungeonChestModTests
 {
     static readonly List<GameObject> HammerPieces;
 
-    static JobTests() => HammerPieces = Host.Start();
+    static DungeonChestModTests() => HammerPieces = Host.Start();
 
     static IEnumerable<GameObject> Chests => new[] { 2, 4, 6, 8, 10 }.Select(i => ZNetScene.instance.GetPrefab($"kg_DungeonChest_{i}"));
 
